@@ -5,6 +5,7 @@ using System.Web;
 using QuaneVel.Http;
 using QuaneVel.Dto;
 using System.Security.Cryptography;
+using QuaneVel.Security;
 using QuaneVel.Util;
 using System.Windows.Controls;
 using QuaneVel.HelperClasess;
@@ -978,6 +979,7 @@ namespace QuaneVel
                                     // recharge.
                                     assistanceProductAmount = responseBalance.products[i].valor + "00";
                                     asistencia.IsEnabled = true;
+                                    break;
                                 } else
                                 {
                                     asistencia.IsEnabled = false;

@@ -270,6 +270,71 @@ namespace QuaneVel.Http
             return responseGetBalanceProcess;
         }
 
+        /// <summary>
+        /// One broker operation in the steps of CarriersClient's methods: key exchange, a header
+        /// with the given processid, a signed JSON body, erouted, and the answer deserialized to T
+        /// on responseData; responseCode -1 with the same messages otherwise.
+        /// </summary>
+        public ResponseDTO executeProcess<T>(string processid, object dto)
+        {
+            ResponseDTO responseProcess = new ResponseDTO();
+
+            try
+            {
+                dynamicKeyExchangeDtoRequest = new DynamicKeyExchangeRequestDTO();
+                dynamicKeyExchangeDtoRequest.llaveAES = "<AES_KEY_PLACEHOLDER>";
+                jsonForDKE = new JavaScriptSerializer().Serialize(dynamicKeyExchangeDtoRequest);
+                responseDKEProcess = dynamicKeyExchange(jsonForDKE);
+
+                if (responseDKEProcess != null && responseDKEProcess.responseCode == 0)
+                {
+                    bwServiceClient = new BWServiceClient();
+                    header = new header();
+                    header.user = "serviceUser";
+                    header.password = "<BROKER_PASSWORD_PLACEHOLDER>";
+                    header.version = bwsVersion.V1_1;
+                    header.token = "AABBCC";
+                    header.serial = FingerPrint.Value();
+                    header.trace = "9CC7";
+                    header.localdate = Convert.ToDateTime("2015-03-19");
+                    header.processid = processid;
+                    Console.WriteLine("PROCESS " + header.processid);
+
+                    bdata = new bwsData();
+                    bdata.type = bwsDataType.JSON;
+                    bdata.data = new JavaScriptSerializer().Serialize(dto);
+                    header.sign = Hashers.getSha1FromRequest("19032015", "serviceUser", processid, bdata.data);
+                    bwsResponseClient = bwServiceClient.erouted(header, bdata);
+                    Console.WriteLine("Pos excecute erouted " + bwsResponseClient.data);
+
+                    if (bwsResponseClient.data != null)
+                    {
+                        responseProcess.responseCode = 0;
+                        responseProcess.responseMessage = "Process Ok";
+                        responseProcess.responseData = new JavaScriptSerializer().Deserialize<T>(bwsResponseClient.data);
+                    }
+                    else
+                    {
+                        responseProcess.responseCode = -1;
+                        responseProcess.responseMessage = "Process Executed No Data Response";
+                    }
+                }
+                else
+                {
+                    responseProcess.responseCode = -1;
+                    responseProcess.responseMessage = "Error No Dynamic Key Exchange";
+                }
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e);
+                responseProcess.responseCode = -1;
+                responseProcess.responseMessage = "Process Bad";
+                responseProcess.responseData = e;
+            }
+            return responseProcess;
+        }
+
     }
 
 }

@@ -1,0 +1,54 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace QuaneVel.Controls
+{
+    /// <summary>
+    /// Covers its parent with a message while IsLoading is true; its close button runs
+    /// ClosePanelCommand.
+    /// </summary>
+    public partial class LoadingPanel : UserControl
+    {
+        public static readonly DependencyProperty IsLoadingProperty =
+            DependencyProperty.Register("IsLoading", typeof(bool), typeof(LoadingPanel), new PropertyMetadata(false));
+
+        public static readonly DependencyProperty MessageProperty =
+            DependencyProperty.Register("Message", typeof(string), typeof(LoadingPanel), new PropertyMetadata(""));
+
+        public static readonly DependencyProperty SubMessageProperty =
+            DependencyProperty.Register("SubMessage", typeof(string), typeof(LoadingPanel), new PropertyMetadata(""));
+
+        public static readonly DependencyProperty ClosePanelCommandProperty =
+            DependencyProperty.Register("ClosePanelCommand", typeof(ICommand), typeof(LoadingPanel), new PropertyMetadata(null));
+
+        public LoadingPanel()
+        {
+            InitializeComponent();
+        }
+
+        public bool IsLoading
+        {
+            get { return (bool)GetValue(IsLoadingProperty); }
+            set { SetValue(IsLoadingProperty, value); }
+        }
+
+        public string Message
+        {
+            get { return (string)GetValue(MessageProperty); }
+            set { SetValue(MessageProperty, value); }
+        }
+
+        public string SubMessage
+        {
+            get { return (string)GetValue(SubMessageProperty); }
+            set { SetValue(SubMessageProperty, value); }
+        }
+
+        public ICommand ClosePanelCommand
+        {
+            get { return (ICommand)GetValue(ClosePanelCommandProperty); }
+            set { SetValue(ClosePanelCommandProperty, value); }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace QuaneVel.Dto
+{
+    public class AssistanceRequestDTO : RechargeRequestDTO
+    {
+        public string cedula { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace QuaneVel.Dto
+{
+    public class DynamicKeyExchangeRequestDTO
+    {
+        public string llaveAES { get; set; }
+    }
+}

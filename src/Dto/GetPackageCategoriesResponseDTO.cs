@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace QuaneVel.Dto
+{
+    public class GetPackageCategoriesResponseDTO
+    {
+        public List<CategoriaDTO> categorias { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace QuaneVel.Dto
+{
+    public class GetPackageResponseDTO
+    {
+        public List<PaqueteDTO> paquetes { get; set; }
+    }
+}

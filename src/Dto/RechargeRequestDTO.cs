@@ -1,0 +1,13 @@
+namespace QuaneVel.Dto
+{
+    public class RechargeRequestDTO
+    {
+        public string password { get; set; }
+        public string productNumber { get; set; }
+        public string msisdn { get; set; }
+        public string terminalId { get; set; }
+        public string amount { get; set; }
+        public string puntoDeVentaId { get; set; }
+        public string comercioId { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace QuaneVel.Util
+{
+    public class ApplicationUtils
+    {
+    }
+}
