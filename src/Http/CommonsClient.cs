@@ -288,7 +288,6 @@ namespace QuaneVel.Http
 
                 if (responseDKEProcess != null && responseDKEProcess.responseCode == 0)
                 {
-                    bwServiceClient = new BWServiceClient();
                     header = new header();
                     header.user = "serviceUser";
                     header.password = "<BROKER_PASSWORD_PLACEHOLDER>";
