@@ -3,6 +3,7 @@ using QuaneVel.ProductionBrokerServiceReference;
 using QuaneVel.Security;
 using QuaneVel.Util;
 using System;
+using System.Globalization;
 using System.Web.Script.Serialization;
 
 namespace QuaneVel.Http
@@ -34,7 +35,7 @@ namespace QuaneVel.Http
                 if (jsonForDKE != null)
                 {
                     responseDKEProcess = commonsClient.dynamicKeyExchange(jsonForDKE);
-                    Console.WriteLine("Json DKE " + jsonForDKE);
+                    Console.WriteLine("Json DKE " + responseDKEProcess.responseCode);
                 }
 
                 if (responseDKEProcess != null && responseDKEProcess.responseCode == 0)
@@ -47,11 +48,13 @@ namespace QuaneVel.Http
                     header.token = "AABBCC";
                     header.serial = FingerPrint.Value();
                     header.trace = "9CC7";
-                    DateTime date = Convert.ToDateTime("2015-03-19");
+                    DateTime date = DateTime.Now;
                     header.localdate = date;
                     header.processid = "202001";
                     Console.WriteLine("PROCESS " + header.processid);
 
+                    bdata = new bwsData();
+                    carriersSign = null;
                     if (dto != null)
                     {
                         json = new JavaScriptSerializer().Serialize(dto);
@@ -60,13 +63,13 @@ namespace QuaneVel.Http
                         {
                             bdata.type = bwsDataType.JSON_AES;
                             bdata.data = json;
-                            carriersSign = Hashers.getSha1FromRequest("19032015", "serviceUser", "202001", AESExchange.getEncryptedData(json));
+                            carriersSign = Hashers.getSha1FromRequest(date.ToString("ddMMyyyy", CultureInfo.InvariantCulture), "serviceUser", "202001", AESExchange.getEncryptedData(json));
                         }
                         else
                         {
                             bdata.type = bwsDataType.JSON;
                             bdata.data = json;
-                            carriersSign = Hashers.getSha1FromRequest("19032015", "serviceUser", "202001", json);
+                            carriersSign = Hashers.getSha1FromRequest(date.ToString("ddMMyyyy", CultureInfo.InvariantCulture), "serviceUser", "202001", json);
                         }
                     }
                     Console.WriteLine("DATA " + bdata.data);
@@ -74,7 +77,7 @@ namespace QuaneVel.Http
                     header.sign = carriersSign;
                     Console.WriteLine("Pre excecute erouted");
                     bwsResponseClient = (bwServiceClient).erouted(header, bdata);
-                    Console.WriteLine("Pos excecute erouted " + bwsResponseClient.data);
+                    Console.WriteLine("Pos excecute erouted " + bwsResponseClient?.data);
 
                     if (bwsResponseClient != null && bwsResponseClient.data != null)
                     {
@@ -141,7 +144,7 @@ namespace QuaneVel.Http
                 if (jsonForDKE != null)
                 {
                     responseDKEProcess = commonsClient.dynamicKeyExchange(jsonForDKE);
-                    Console.WriteLine("Json DKE " + jsonForDKE);
+                    Console.WriteLine("Json DKE " + responseDKEProcess.responseCode);
                 }
 
                 if (responseDKEProcess != null && responseDKEProcess.responseCode == 0)
@@ -154,11 +157,13 @@ namespace QuaneVel.Http
                     header.token = "AABBCC";
                     header.serial = FingerPrint.Value();
                     header.trace = "9CC7";
-                    DateTime date = Convert.ToDateTime("2015-03-19");
+                    DateTime date = DateTime.Now;
                     header.localdate = date;
                     header.processid = "202238";
                     Console.WriteLine("PROCESS " + header.processid);
 
+                    bdata = new bwsData();
+                    carriersSign = null;
                     if (dto != null)
                     {
                         json = new JavaScriptSerializer().Serialize(dto);
@@ -167,13 +172,13 @@ namespace QuaneVel.Http
                         {
                             bdata.type = bwsDataType.JSON_AES;
                             bdata.data = json;
-                            carriersSign = Hashers.getSha1FromRequest("19032015", "serviceUser", "202238", AESExchange.getEncryptedData(json));
+                            carriersSign = Hashers.getSha1FromRequest(date.ToString("ddMMyyyy", CultureInfo.InvariantCulture), "serviceUser", "202238", AESExchange.getEncryptedData(json));
                         }
                         else
                         {
                             bdata.type = bwsDataType.JSON;
                             bdata.data = json;
-                            carriersSign = Hashers.getSha1FromRequest("19032015", "serviceUser", "202238", json);
+                            carriersSign = Hashers.getSha1FromRequest(date.ToString("ddMMyyyy", CultureInfo.InvariantCulture), "serviceUser", "202238", json);
                         }
                     }
                     Console.WriteLine("DATA " + bdata.data);
@@ -181,7 +186,7 @@ namespace QuaneVel.Http
                     header.sign = carriersSign;
                     Console.WriteLine("Pre excecute erouted");
                     bwsResponseClient = (bwServiceClient).erouted(header, bdata);
-                    Console.WriteLine("Pos excecute erouted " + bwsResponseClient.data);
+                    Console.WriteLine("Pos excecute erouted " + bwsResponseClient?.data);
 
                     if (bwsResponseClient != null && bwsResponseClient.data != null)
                     {
@@ -247,7 +252,7 @@ namespace QuaneVel.Http
                 if (jsonForDKE != null)
                 {
                     responseDKEProcess = commonsClient.dynamicKeyExchange(jsonForDKE);
-                    Console.WriteLine("Json DKE " + jsonForDKE);
+                    Console.WriteLine("Json DKE " + responseDKEProcess.responseCode);
                 }
 
                 if (responseDKEProcess != null && responseDKEProcess.responseCode == 0)
@@ -260,11 +265,13 @@ namespace QuaneVel.Http
                     header.token = "AABBCC";
                     header.serial = FingerPrint.Value();
                     header.trace = "9CC7";
-                    DateTime date = Convert.ToDateTime("2015-03-19");
+                    DateTime date = DateTime.Now;
                     header.localdate = date;
                     header.processid = "202001";
                     Console.WriteLine("PROCESS " + header.processid);
 
+                    bdata = new bwsData();
+                    carriersSign = null;
                     if (dto != null)
                     {
                         json = new JavaScriptSerializer().Serialize(dto);
@@ -273,13 +280,13 @@ namespace QuaneVel.Http
                         {
                             bdata.type = bwsDataType.JSON_AES;
                             bdata.data = json;
-                            carriersSign = Hashers.getSha1FromRequest("19032015", "serviceUser", "202001", AESExchange.getEncryptedData(json));
+                            carriersSign = Hashers.getSha1FromRequest(date.ToString("ddMMyyyy", CultureInfo.InvariantCulture), "serviceUser", "202001", AESExchange.getEncryptedData(json));
                         }
                         else
                         {
                             bdata.type = bwsDataType.JSON;
                             bdata.data = json;
-                            carriersSign = Hashers.getSha1FromRequest("19032015", "serviceUser", "202001", json);
+                            carriersSign = Hashers.getSha1FromRequest(date.ToString("ddMMyyyy", CultureInfo.InvariantCulture), "serviceUser", "202001", json);
                         }
                     }
                     Console.WriteLine("DATA " + bdata.data);
@@ -287,7 +294,7 @@ namespace QuaneVel.Http
                     header.sign = carriersSign;
                     Console.WriteLine("Pre excecute erouted");
                     bwsResponseClient = (bwServiceClient).erouted(header, bdata);
-                    Console.WriteLine("Pos excecute erouted " + bwsResponseClient.data);
+                    Console.WriteLine("Pos excecute erouted " + bwsResponseClient?.data);
 
                     if (bwsResponseClient != null && bwsResponseClient.data != null)
                     {

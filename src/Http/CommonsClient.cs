@@ -3,6 +3,7 @@ using QuaneVel.ProductionBrokerServiceReference;
 using QuaneVel.Security;
 using QuaneVel.Util;
 using System;
+using System.Globalization;
 using System.Web.Script.Serialization;
 
 namespace QuaneVel.Http
@@ -29,6 +30,7 @@ namespace QuaneVel.Http
             responseDKEProcess = new ResponseDTO();
             try
             {
+                bwServiceClient.Abort();
                 bwServiceClient = new BWServiceClient();
                 Console.WriteLine("BROKER URL " + bwServiceClient.Endpoint.Address);
 
@@ -41,22 +43,22 @@ namespace QuaneVel.Http
                 header.token = "AABBCC";
                 header.serial = FingerPrint.Value();
                 header.trace = "9CC7";
-                DateTime date = Convert.ToDateTime("2015-03-19");
+                DateTime date = DateTime.Now;
                 header.localdate = date;
                 header.processid = "100102";
                 Console.WriteLine("PROCESS " + header.processid);
 
-                if (jsonDKE != null && "JSON".Equals("JSON_AES"))
+                if (jsonDKE != null)
                 {
                     bdata.type = bwsDataType.JSON_AES;
                     bdata.data = AESExchange.getEncryptedData(jsonDKE);
-                    dkeSign = Hashers.getSha1FromRequest("19032015", "serviceUser", "100102", AESExchange.getEncryptedData(jsonDKE));
+                    dkeSign = Hashers.getSha1FromRequest(date.ToString("ddMMyyyy", CultureInfo.InvariantCulture), "serviceUser", "100102", bdata.data);
                 }
                 else
                 {
                     bdata.type = bwsDataType.JSON;
                     bdata.data = jsonDKE;
-                    dkeSign = Hashers.getSha1FromRequest("19032015", "serviceUser", "100102", jsonDKE);
+                    dkeSign = Hashers.getSha1FromRequest(date.ToString("ddMMyyyy", CultureInfo.InvariantCulture), "serviceUser", "100102", jsonDKE);
                 }
                 Console.WriteLine("DKE SIGN " + dkeSign);
                 header.sign = dkeSign;
@@ -91,6 +93,7 @@ namespace QuaneVel.Http
 
             try
             {
+                bwServiceClient.Abort();
                 bwServiceClient = new BWServiceClient();
 
                 bdata = new bwsData();
@@ -112,11 +115,12 @@ namespace QuaneVel.Http
                     header.token = "AABBCC";
                     header.serial = FingerPrint.Value();
                     header.trace = "9CC7";
-                    DateTime date = Convert.ToDateTime("2015-03-19");
+                    DateTime date = DateTime.Now;
                     header.localdate = date;
                     header.processid = "100042";
                     Console.WriteLine("PROCESS " + header.processid);
 
+                    json = null;
                     if (dto != null)
                     {
                         json = new JavaScriptSerializer().Serialize(dto);
@@ -124,7 +128,7 @@ namespace QuaneVel.Http
 
                     bdata.type = bwsDataType.JSON_AES;
                     bdata.data = AESExchange.getEncryptedData(json);
-                    loginSign = Hashers.getSha1FromRequest("19032015", "serviceUser", "100042", bdata.data);
+                    loginSign = Hashers.getSha1FromRequest(date.ToString("ddMMyyyy", CultureInfo.InvariantCulture), "serviceUser", "100042", bdata.data);
 
                     header.sign = loginSign;
                     Console.WriteLine("Pre excecute erouted");
@@ -180,7 +184,7 @@ namespace QuaneVel.Http
                 if (jsonForDKE != null)
                 {
                     responseDKEProcess = dynamicKeyExchange(jsonForDKE);
-                    Console.WriteLine("Json DKE " + jsonForDKE);
+                    Console.WriteLine("Json DKE " + responseDKEProcess.responseCode);
                 }
 
                 if (responseDKEProcess != null && responseDKEProcess.responseCode == 0)
@@ -193,11 +197,13 @@ namespace QuaneVel.Http
                     header.token = "AABBCC";
                     header.serial = FingerPrint.Value();
                     header.trace = "9CC7";
-                    DateTime date = Convert.ToDateTime("2015-03-19");
+                    DateTime date = DateTime.Now;
                     header.localdate = date;
                     header.processid = "202004";
                     Console.WriteLine("PROCESS " + header.processid);
 
+                    bdata = new bwsData();
+                    getBalanceSign = null;
                     if (dto != null)
                     {
                         json = new JavaScriptSerializer().Serialize(dto);
@@ -206,13 +212,13 @@ namespace QuaneVel.Http
                         {
                             bdata.type = bwsDataType.JSON_AES;
                             bdata.data = json;
-                            getBalanceSign = Hashers.getSha1FromRequest("19032015", "serviceUser", "202004", AESExchange.getEncryptedData(json));
+                            getBalanceSign = Hashers.getSha1FromRequest(date.ToString("ddMMyyyy", CultureInfo.InvariantCulture), "serviceUser", "202004", AESExchange.getEncryptedData(json));
                         }
                         else
                         {
                             bdata.type = bwsDataType.JSON;
                             bdata.data = json;
-                            getBalanceSign = Hashers.getSha1FromRequest("19032015", "serviceUser", "202004", json);
+                            getBalanceSign = Hashers.getSha1FromRequest(date.ToString("ddMMyyyy", CultureInfo.InvariantCulture), "serviceUser", "202004", json);
                         }
                     }
                     Console.WriteLine("DATA " + bdata.data);
@@ -220,7 +226,7 @@ namespace QuaneVel.Http
                     header.sign = getBalanceSign;
                     Console.WriteLine("Pre excecute erouted");
                     bwsResponseClient = (bwServiceClient).erouted(header, bdata);
-                    Console.WriteLine("Pos excecute erouted " + bwsResponseClient.data);
+                    Console.WriteLine("Pos excecute erouted " + bwsResponseClient?.data);
 
                     if (bwsResponseClient != null && bwsResponseClient.data != null)
                     {
@@ -295,18 +301,18 @@ namespace QuaneVel.Http
                     header.token = "AABBCC";
                     header.serial = FingerPrint.Value();
                     header.trace = "9CC7";
-                    header.localdate = Convert.ToDateTime("2015-03-19");
+                    header.localdate = DateTime.Now;
                     header.processid = processid;
                     Console.WriteLine("PROCESS " + header.processid);
 
                     bdata = new bwsData();
                     bdata.type = bwsDataType.JSON;
                     bdata.data = new JavaScriptSerializer().Serialize(dto);
-                    header.sign = Hashers.getSha1FromRequest("19032015", "serviceUser", processid, bdata.data);
+                    header.sign = Hashers.getSha1FromRequest(header.localdate.ToString("ddMMyyyy", CultureInfo.InvariantCulture), "serviceUser", processid, bdata.data);
                     bwsResponseClient = bwServiceClient.erouted(header, bdata);
-                    Console.WriteLine("Pos excecute erouted " + bwsResponseClient.data);
+                    Console.WriteLine("Pos excecute erouted " + bwsResponseClient?.data);
 
-                    if (bwsResponseClient.data != null)
+                    if (bwsResponseClient != null && bwsResponseClient.data != null)
                     {
                         responseProcess.responseCode = 0;
                         responseProcess.responseMessage = "Process Ok";

@@ -123,13 +123,23 @@ namespace Broker
 
         private string erouted(Dictionary<string, string> header, string type, string data)
         {
-            string date = DateTime.Parse(header["localdate"], CultureInfo.InvariantCulture).ToString("ddMMyyyy");
-            if (Hashers.getSha1FromRequest(date, header["user"], header["processid"], data) != header["sign"])
+            // The sign holds the day of localdate, and a localdate more than a day away is refused.
+            DateTime sent = DateTime.Parse(header["localdate"], CultureInfo.InvariantCulture);
+            if (Math.Abs((DateTime.Now - sent).TotalDays) > 1 || Hashers.getSha1FromRequest(sent.ToString("ddMMyyyy"), header["user"], header["processid"], data) != header["sign"])
             {
                 return null;
             }
             string llave = null;
-            if (type == "JSON_AES")
+            if (header["processid"] == "100102")
+            {
+                // The new key comes under the key that terminal and broker share, never as plain JSON.
+                if (type != "JSON_AES")
+                {
+                    return null;
+                }
+                data = AESExchange.getDecrytedData(data);
+            }
+            else if (type == "JSON_AES")
             {
                 if (!keys.TryGetValue(header["serial"], out llave))
                 {

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using QuaneVel.Dto;
 using QuaneVel.Http;
@@ -9,10 +11,27 @@ namespace QuaneVel.Tests
     {
         /// <summary>
         /// MainWindow's load chain: recharge carriers, assistance products, balance and package
-        /// providers, each request as MainWindow fills it.
+        /// providers, each request as MainWindow fills it. The log, where the program sends its
+        /// console, never holds the key of the key exchange.
         /// </summary>
         [Fact]
         public void MainWindowLoadChainAnswersWithTheBrokersData()
+        {
+            TextWriter console = Console.Out;
+            StringWriter log = new StringWriter();
+            Console.SetOut(log);
+            try
+            {
+                loadChain();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.DoesNotContain("llaveAES", log.ToString());
+        }
+
+        private void loadChain()
         {
             CarriersClient carriersClient = new CarriersClient();
 
