@@ -30,11 +30,12 @@ namespace QuaneVel
                 Settings.Default.isLoggedIn = true;
                 Settings.Default.Save();
                 // The main window is shown before Close so an open window remains and the
-                // application keeps running.
+                // application keeps running. Close waits until the framework has shown this
+                // window: one closed in its constructor can no longer be shown.
                 MainWindow mainWindow = new MainWindow();
                 mainWindow.Show();
                 
-                this.Close();
+                Dispatcher.BeginInvoke(new Action(Close));
             }
 
         }
@@ -50,10 +51,11 @@ namespace QuaneVel
             {
                 string tempPath = System.IO.Path.GetTempPath();
                 Console.WriteLine("Temporary Folder " + tempPath);
-                // OpenOrCreate does not truncate; each run writes from the start over any earlier
-                // log.
-                fileStream = new FileStream(tempPath+"palog.txt", FileMode.OpenOrCreate, FileAccess.Write);
+                // Create empties any earlier log, so no tail of a longer run remains; AutoFlush
+                // writes each line as it comes, so nothing is lost at exit.
+                fileStream = new FileStream(tempPath+"palog.txt", FileMode.Create, FileAccess.Write);
                 streamWriter = new StreamWriter(fileStream);
+                streamWriter.AutoFlush = true;
             }
             catch (Exception e)
             {

@@ -82,11 +82,11 @@ namespace QuaneVel
             TextWriter oldOut = Console.Out;
             try
             {
-                // OpenOrCreate does not truncate the file. Writing starts at offset 0 of any
-                // existing palog.txt, so bytes from a longer earlier run remain after the new
-                // output.
-                ostrm = new FileStream("./palog.txt", FileMode.OpenOrCreate, FileAccess.Write);
+                // Create empties any existing palog.txt, so no bytes of a longer earlier run
+                // remain after the new output; AutoFlush writes each line as it comes.
+                ostrm = new FileStream("./palog.txt", FileMode.Create, FileAccess.Write);
                 writer = new StreamWriter(ostrm);
+                writer.AutoFlush = true;
             }
             catch (Exception e)
             {
@@ -145,7 +145,7 @@ namespace QuaneVel
                     requestRecharge.puntoDeVentaId = AESExchange.decryptData(Properties.Settings.Default.puntodeventaId);
                     requestRecharge.comercioId = AESExchange.decryptData(Properties.Settings.Default.comercioId);
                     response = rechargeClient.makeRecharge(requestRecharge);
-                    Console.WriteLine("Response Recharge " + response.responseMessage + " data ---> " + response.responseData);
+                    Console.WriteLine("Response Recharge " + response?.responseMessage + " data ---> " + response?.responseData);
                     if (response != null)
                     {
                         if (response.responseCode == 0)
@@ -241,7 +241,7 @@ namespace QuaneVel
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
-                MessageBox.Show("Error " + ex.Data, "Información", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show("Error " + ex.Message, "Información", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally
             {
@@ -399,10 +399,11 @@ namespace QuaneVel
                     {
                         responseRequest = (GetPackageProductsResponseDTO)response.responseData;
                        Console.WriteLine("Products Package " + responseRequest.products);
-                        responseRequest.products = responseRequest.products.OrderBy(o => o.provDesc).ToList();
+                        responseRequest.products = responseRequest.products?.OrderBy(o => o.provDesc).ToList();
                         if (responseRequest.products != null && responseRequest.products.Count > 0)
                         {
-
+                            // The buttons of an earlier refresh go before this one's are added.
+                            gridPackageCarriers.Children.Clear();
                             for (int line = 0; line < responseRequest.products.Count; line++)
                             {
 
@@ -500,7 +501,7 @@ namespace QuaneVel
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
-                MessageBox.Show("Error " + ex.Data, "Información", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show("Error " + ex.Message, "Información", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally
             {
@@ -532,7 +533,7 @@ namespace QuaneVel
                     {
                         responseRequest = (GetProductsResponseDTO)response.responseData;
                         Console.WriteLine("Products Recharge " + responseRequest.products);
-                        responseRequest.products = responseRequest.products.OrderBy(o => o.productName).ToList();
+                        responseRequest.products = responseRequest.products?.OrderBy(o => o.productName).ToList();
                         if (responseRequest.products != null && responseRequest.products.Count > 0)
                         {
 
@@ -623,7 +624,7 @@ namespace QuaneVel
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
-                MessageBox.Show("Error " + ex.Data, "Información", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show("Error " + ex.Message, "Información", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally
             {
@@ -738,7 +739,7 @@ namespace QuaneVel
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
-                MessageBox.Show("Error " + ex.Data, "Información", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show("Error " + ex.Message, "Información", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally
             {
@@ -880,7 +881,7 @@ namespace QuaneVel
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
-                MessageBox.Show("Error " + ex.Data, "Información", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show("Error " + ex.Message, "Información", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally
             {
@@ -929,7 +930,7 @@ namespace QuaneVel
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
-                MessageBox.Show("Error " + ex.Data, "Información", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show("Error " + ex.Message, "Información", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally
             {
@@ -1005,7 +1006,7 @@ namespace QuaneVel
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
-                MessageBox.Show("Error " + ex.Data, "Información", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show("Error " + ex.Message, "Información", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally
             {
@@ -1068,7 +1069,8 @@ namespace QuaneVel
 
         private void amount_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            e.Handled = !IsTextAllowed(e.Text);
+            // An amount takes no minus sign.
+            e.Handled = !IsTextAllowed(e.Text) || e.Text.Contains("-");
         }
 
         private void password_PreviewTextInput(object sender, TextCompositionEventArgs e)
@@ -1114,6 +1116,10 @@ namespace QuaneVel
                 msisdnPackage.Text = string.Empty;
                 passwordPackage.Clear();
                 gridCategories.Children.Clear();
+                // The provider, category and package chosen go with the labels that showed them.
+                carrierPackageSelected = "00";
+                categoriePackageSelected = "00";
+                packageSelected = null;
             }
             catch (Exception ex)
             {
@@ -1290,7 +1296,7 @@ namespace QuaneVel
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
-                MessageBox.Show("Error " + ex.Data, "Información", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show("Error " + ex.Message, "Información", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally
             {

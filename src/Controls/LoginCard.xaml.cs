@@ -120,7 +120,7 @@ namespace QuaneVel.Controls
                                         Properties.Settings.Default.puerto = AESExchange.encryptData(responseLogin.puerto);
                                         Properties.Settings.Default.puntodeventaId = AESExchange.encryptData(responseLogin.puntodeventaId);
                                         Properties.Settings.Default.terminalId = AESExchange.encryptData(responseLogin.terminalId);
-                                        Properties.Settings.Default.usuaCuenta = AESExchange.encryptData(responseLogin.trace);
+                                        Properties.Settings.Default.usuaCuenta = AESExchange.encryptData(responseLogin.usuaCuenta);
                                         Properties.Settings.Default.trace = AESExchange.encryptData(responseLogin.trace);
                                         // isLoggedIn becomes true only here, after every encrypted
                                         // field is assigned. Save then persists the whole set at

@@ -19,6 +19,7 @@ namespace QuaneVel.Dto
         public string puerto { get; set; }
         public string puntodeventaId { get; set; }
         public string terminalId { get; set; }
+        public string usuaCuenta { get; set; }
         public string trace { get; set; }
     }
 }

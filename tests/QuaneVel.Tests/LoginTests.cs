@@ -29,6 +29,7 @@ namespace QuaneVel.Tests
             Assert.True(profile.state);
             Assert.Equal("Luz Marina", profile.nombres);
             Assert.Equal(TerminalId, profile.terminalId);
+            Assert.Equal("lmrojas", profile.usuaCuenta);
             Assert.Equal(ComercioId, profile.comercioId);
             Assert.Equal(PuntoDeVentaId, profile.puntodeventaId);
             Assert.Equal(HttpUtils.getPublicIp(), profile.ip);
