@@ -61,7 +61,7 @@ namespace QuaneVel
             // The XAML bindings, such as the LoadingPanel's IsLoading and messages, resolve
             // against this window's own properties.
             this.DataContext = this;
-            labelVersion.Content = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
+            labelVersion.Content = Assembly.GetExecutingAssembly().GetName().Version.ToString();
             // Assistance stays disabled until getAssistanceProducts finds product "034".
             asistencia.IsEnabled = false;
             applicationUtils = new ApplicationUtils();
@@ -116,7 +116,7 @@ namespace QuaneVel
                 {
                     MessageBox.Show("Debe ingresar el monto a recargar", "Información", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
-                else if (string.IsNullOrEmpty(password.Password.ToString()))
+                else if (string.IsNullOrEmpty(password.Password))
                 {
                     MessageBox.Show("Debe ingresar la clave de venta", "Información", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
@@ -166,14 +166,14 @@ namespace QuaneVel
                                     if (asist)
                                     {
                                         AssistanceRequestDTO requestAssistance = new AssistanceRequestDTO();
-                                        requestAssistance.msisdn = msisdn.Text.Trim(); ;
+                                        requestAssistance.msisdn = msisdn.Text.Trim();
                                         requestAssistance.comercioId = AESExchange.decryptData(Properties.Settings.Default.comercioId);
                                         requestAssistance.password = password.Password.Trim();
                                         requestAssistance.productNumber = assistanceProductNumber;
-                                        requestAssistance.terminalId = AESExchange.decryptData(Properties.Settings.Default.terminal); ;
+                                        requestAssistance.terminalId = AESExchange.decryptData(Properties.Settings.Default.terminal);
                                         requestAssistance.puntoDeVentaId = AESExchange.decryptData(Properties.Settings.Default.puntodeventaId);
                                         requestAssistance.amount = assistanceProductAmount;
-                                        requestAssistance.cedula = "1"; ;
+                                        requestAssistance.cedula = "1";
                                         response = null;
                                         response = assistanceClient.makeAssistance(requestAssistance);
                                         if (response != null)
@@ -411,7 +411,7 @@ namespace QuaneVel
                                 // The provider id is carried in the button Name behind the "P_"
                                 // prefix and recovered on click by stripping the prefix. Uid
                                 // carries the description shown in the provider label.
-                                carrier.Name = "P_"+responseRequest.products[line].id; ;
+                                carrier.Name = "P_"+responseRequest.products[line].id;
 
                                 carrier.Style = (Style)this.FindResource("roundButtonTemplate");
                                 carrier.Margin = new Thickness(3, 8, 0, 0);
@@ -543,7 +543,7 @@ namespace QuaneVel
                                 Button carrier = new Button();
                                 // The product number is carried in the Name behind the "N_" prefix
                                 // and is recovered in dynamicButton_Click.
-                                carrier.Name = "N_" + responseRequest.products[line].productNumber; ;
+                                carrier.Name = "N_" + responseRequest.products[line].productNumber;
 
                                 carrier.Style = (Style)this.FindResource("roundButtonTemplate");
                                 carrier.Margin = new Thickness(3, 8, 0, 0);
@@ -642,8 +642,8 @@ namespace QuaneVel
             comboBoxPackages.SelectedValue = "00";
             asist = asistencia.IsChecked.Value;
             Console.WriteLine("Assistance --> " + asist.ToString());
-            String name = (sender as Button).Name.ToString();
-            String uid = (sender as Button).Uid.ToString();
+            String name = (sender as Button).Name;
+            String uid = (sender as Button).Uid;
             carrierCode.Content = uid;
             carrierNumberSelected = name.Replace("N_","");
             Console.WriteLine("Clicked " + uid + " Code " + name);
@@ -659,8 +659,8 @@ namespace QuaneVel
             gridCategories.Children.Clear();
             labelPackageCategorie.Content = "";
             categoriePackageSelected = "00";
-            String name = (sender as Button).Name.ToString();
-            String uid = (sender as Button).Uid.ToString();
+            String name = (sender as Button).Name;
+            String uid = (sender as Button).Uid;
             carrierPackageSelected = name.Replace("P_", "");
             Console.WriteLine("Clicked Prov " + uid + " Id " + name);
             labelPackageCarrier.Content = uid;
@@ -676,8 +676,8 @@ namespace QuaneVel
         /// </summary>
         private void dynamicCategoriesPackageButton_Click(object sender, RoutedEventArgs e)
         {
-            String name = (sender as Button).Name.ToString();
-            String uid = (sender as Button).Uid.ToString();
+            String name = (sender as Button).Name;
+            String uid = (sender as Button).Uid;
             categoriePackageSelected = name.Replace("C_", "");
             Console.WriteLine("Clicked Cat " + uid + " Id " + name);
             comboBoxPackages.SelectedValue = "00";
@@ -1176,7 +1176,7 @@ namespace QuaneVel
             {
                 MessageBox.Show("Debe ingresar el número celular a recargar", "Información", MessageBoxButton.OK, MessageBoxImage.Information);
             }
-            else if (string.IsNullOrEmpty(passwordPackage.Password.ToString()))
+            else if (string.IsNullOrEmpty(passwordPackage.Password))
             {
                 MessageBox.Show("Debe ingresar la clave de venta", "Información", MessageBoxButton.OK, MessageBoxImage.Information);
             }
@@ -1192,7 +1192,7 @@ namespace QuaneVel
                 // Same amount encoding as for recharges: a valor of "12.500" is sent as "1250000".
                 packageRequest.amount = packageSelected.valor.Replace(".","") + "00";
                 packageRequest.msisdn = msisdnPackage.Text.Trim();
-                packageRequest.password = passwordPackage.Password.ToString();
+                packageRequest.password = passwordPackage.Password;
                 packageRequest.productNumber = packageSelected.id.Trim();
                 packageRequest.comercioId = AESExchange.decryptData(Properties.Settings.Default.comercioId);
                 packageRequest.puntoDeVentaId = AESExchange.decryptData(Properties.Settings.Default.puntodeventaId);

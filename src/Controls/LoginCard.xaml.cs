@@ -76,7 +76,7 @@ namespace QuaneVel.Controls
                         loginRequest.ip = HttpUtils.getPublicIp();
                         // A null result is treated as no reply from the server and handled in the
                         // final else.
-                        loginResponse = (ResponseDTO)commonsClient.login(loginRequest);
+                        loginResponse = commonsClient.login(loginRequest);
 
                         if (loginResponse != null)
                         {
@@ -95,7 +95,7 @@ namespace QuaneVel.Controls
                                     // A successful call can still be refused through state. In
                                     // that case the returned message is shown instead of opening
                                     // the main window.
-                                    if (responseLogin.state == true)
+                                    if (responseLogin.state)
                                     {
                                         // Upgrade pulls values saved under an earlier application
                                         // version into the current settings before they are

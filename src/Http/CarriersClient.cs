@@ -76,7 +76,7 @@ namespace QuaneVel.Http
                     Console.WriteLine("Sign for carriers " + carriersSign);
                     header.sign = carriersSign;
                     Console.WriteLine("Pre excecute erouted");
-                    bwsResponseClient = (bwServiceClient).erouted(header, bdata);
+                    bwsResponseClient = bwServiceClient.erouted(header, bdata);
                     Console.WriteLine("Pos excecute erouted " + bwsResponseClient?.data);
 
                     if (bwsResponseClient != null && bwsResponseClient.data != null)
@@ -185,7 +185,7 @@ namespace QuaneVel.Http
                     Console.WriteLine("Sign for package carriers " + carriersSign);
                     header.sign = carriersSign;
                     Console.WriteLine("Pre excecute erouted");
-                    bwsResponseClient = (bwServiceClient).erouted(header, bdata);
+                    bwsResponseClient = bwServiceClient.erouted(header, bdata);
                     Console.WriteLine("Pos excecute erouted " + bwsResponseClient?.data);
 
                     if (bwsResponseClient != null && bwsResponseClient.data != null)
@@ -293,7 +293,7 @@ namespace QuaneVel.Http
                     Console.WriteLine("Sign for carriers " + carriersSign);
                     header.sign = carriersSign;
                     Console.WriteLine("Pre excecute erouted");
-                    bwsResponseClient = (bwServiceClient).erouted(header, bdata);
+                    bwsResponseClient = bwServiceClient.erouted(header, bdata);
                     Console.WriteLine("Pos excecute erouted " + bwsResponseClient?.data);
 
                     if (bwsResponseClient != null && bwsResponseClient.data != null)

@@ -63,7 +63,7 @@ namespace QuaneVel.Http
                 Console.WriteLine("DKE SIGN " + dkeSign);
                 header.sign = dkeSign;
 
-                bwsResponseClient = (bwServiceClient).erouted(header, bdata);
+                bwsResponseClient = bwServiceClient.erouted(header, bdata);
 
                 if (bwsResponseClient.data != null)
                 {
@@ -132,7 +132,7 @@ namespace QuaneVel.Http
 
                     header.sign = loginSign;
                     Console.WriteLine("Pre excecute erouted");
-                    bwsResponseClient = (bwServiceClient).erouted(header, bdata);
+                    bwsResponseClient = bwServiceClient.erouted(header, bdata);
 
                     if (bwsResponseClient.data != null)
                     {
@@ -225,7 +225,7 @@ namespace QuaneVel.Http
                     Console.WriteLine("Sign for get balance " + getBalanceSign);
                     header.sign = getBalanceSign;
                     Console.WriteLine("Pre excecute erouted");
-                    bwsResponseClient = (bwServiceClient).erouted(header, bdata);
+                    bwsResponseClient = bwServiceClient.erouted(header, bdata);
                     Console.WriteLine("Pos excecute erouted " + bwsResponseClient?.data);
 
                     if (bwsResponseClient != null && bwsResponseClient.data != null)
