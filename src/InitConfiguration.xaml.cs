@@ -46,7 +46,6 @@ namespace QuaneVel
         {
             FileStream fileStream;
             StreamWriter streamWriter;
-            TextWriter consoleStdout = Console.Out;
             try
             {
                 string tempPath = System.IO.Path.GetTempPath();

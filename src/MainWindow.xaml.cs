@@ -79,7 +79,6 @@ namespace QuaneVel
         {
             FileStream ostrm;
             StreamWriter writer;
-            TextWriter oldOut = Console.Out;
             try
             {
                 // Create empties any existing palog.txt, so no bytes of a longer earlier run
@@ -100,7 +99,6 @@ namespace QuaneVel
 
         private void rechargeButton_Click(object sender, RoutedEventArgs e)
         {
-            ProductoDTO productDTO = new ProductoDTO();
             try
             {
                 // "00" is the marker for no carrier chosen, and cleanFields puts it back.
@@ -132,7 +130,7 @@ namespace QuaneVel
                     loadingPanel.txtMessage.Text = "Realizando transacción";
                     loadingPanel.txtSubMessage.Text = "Eviando recarga ...";
                     PanelLoading = true;
-                    ResponseDTO response = new ResponseDTO();
+                    ResponseDTO response;
                     RechargeRequestDTO requestRecharge = new RechargeRequestDTO();
                     requestRecharge.password = password.Password.Trim();
                     Console.WriteLine("Product Number " + carrierNumberSelected);
@@ -174,7 +172,6 @@ namespace QuaneVel
                                         requestAssistance.puntoDeVentaId = AESExchange.decryptData(Properties.Settings.Default.puntodeventaId);
                                         requestAssistance.amount = assistanceProductAmount;
                                         requestAssistance.cedula = "1";
-                                        response = null;
                                         response = assistanceClient.makeAssistance(requestAssistance);
                                         if (response != null)
                                         {
@@ -385,13 +382,13 @@ namespace QuaneVel
                     { "12","350" }
                 };
                 
-                ResponseDTO response = new ResponseDTO();
+                ResponseDTO response;
                 GetPackageProductsRequestDTO requestAssistance = new GetPackageProductsRequestDTO();
                 requestAssistance.terminalId = AESExchange.decryptData(Properties.Settings.Default.terminalId);
                 requestAssistance.tipoProducto = "8";
                 requestAssistance.comercioId = AESExchange.decryptData(Properties.Settings.Default.comercioId);
                 requestAssistance.puntoDeVentaId = AESExchange.decryptData(Properties.Settings.Default.puntodeventaId);
-                GetPackageProductsResponseDTO responseRequest = new GetPackageProductsResponseDTO();    
+                GetPackageProductsResponseDTO responseRequest;
                 response = carriersClient.getPackageProducts(requestAssistance);
                 if (response != null)
                 {
@@ -519,13 +516,13 @@ namespace QuaneVel
             {
                 int i = 0;
                 int j = 0;
-                ResponseDTO response = new ResponseDTO();
+                ResponseDTO response;
                 GetProductsRequestDTO requestAssistance = new GetProductsRequestDTO();
                 requestAssistance.terminalId = AESExchange.decryptData(Properties.Settings.Default.terminalId);
                 requestAssistance.tipo = "1";
                 requestAssistance.comercioId = AESExchange.decryptData(Properties.Settings.Default.comercioId);
                 requestAssistance.puntoDeVentaId = AESExchange.decryptData(Properties.Settings.Default.puntodeventaId);
-                GetProductsResponseDTO responseRequest = new GetProductsResponseDTO();
+                GetProductsResponseDTO responseRequest;
                 response = carriersClient.getRechargeProducts(requestAssistance);
                 if (response != null)
                 {
@@ -699,9 +696,8 @@ namespace QuaneVel
                 PanelLoading = true;
                 loadingPanel.txtMessage.Text = "Obteniendo Información";
                 loadingPanel.txtSubMessage.Text = "Cargando paquetes ...";
-                ResponseDTO response = new ResponseDTO();
+                ResponseDTO response;
                 GetPackageRequestDTO requestPackage = new GetPackageRequestDTO();
-                GetPackageResponseDTO responsePackage = new GetPackageResponseDTO();
                 requestPackage.terminalId = AESExchange.decryptData(Properties.Settings.Default.terminalId);
                 requestPackage.tipoProducto = "8";
                 requestPackage.categoriaId = categoriePackageSelected;
@@ -761,9 +757,9 @@ namespace QuaneVel
                 PanelLoading = true;
                 loadingPanel.txtMessage.Text = "Obteniendo Información";
                 loadingPanel.txtSubMessage.Text = "Cargando categorias ...";
-                ResponseDTO response = new ResponseDTO();
+                ResponseDTO response;
                 GetPackageCategoriesRequestDTO requestPackage = new GetPackageCategoriesRequestDTO();
-                GetPackageCategoriesResponseDTO responsePackage = new GetPackageCategoriesResponseDTO();
+                GetPackageCategoriesResponseDTO responsePackage;
                 requestPackage.terminalId = AESExchange.decryptData(Properties.Settings.Default.terminalId);
                 requestPackage.proveedorId = carrierPackageSelected;
                 requestPackage.comercioId = AESExchange.decryptData(Properties.Settings.Default.comercioId);
@@ -901,7 +897,7 @@ namespace QuaneVel
                 PanelLoading = true;
                 loadingPanel.txtMessage.Text = "Obteniendo Información";
                 loadingPanel.txtSubMessage.Text = "Cargando saldo ...";
-                ResponseDTO response = new ResponseDTO();
+                ResponseDTO response;
                 RequestGetBalanceDTO requestBalance = new RequestGetBalanceDTO();
                 ResponseGetBalanceDTO responseBalance = null;
                 requestBalance.terminalId = AESExchange.decryptData(Properties.Settings.Default.terminalId);
@@ -952,13 +948,13 @@ namespace QuaneVel
                 PanelLoading = true;
                 loadingPanel.txtMessage.Text = "Obteniendo Información";
                 loadingPanel.txtSubMessage.Text = "Cargando asistencia ...";
-                ResponseDTO response = new ResponseDTO();
+                ResponseDTO response;
                 GetProductsRequestDTO requestAssistance = new GetProductsRequestDTO();
                 requestAssistance.terminalId = AESExchange.decryptData(Properties.Settings.Default.terminalId);
                 requestAssistance.tipo = "9";
                 requestAssistance.comercioId = AESExchange.decryptData(Properties.Settings.Default.comercioId);
                 requestAssistance.puntoDeVentaId = AESExchange.decryptData(Properties.Settings.Default.puntodeventaId);
-                GetProductsResponseDTO responseBalance = new GetProductsResponseDTO();
+                GetProductsResponseDTO responseBalance;
                 response = carriersClient.getAssistanceProducts(requestAssistance);
                 if (response != null)
                 {
@@ -1160,7 +1156,7 @@ namespace QuaneVel
         /// </summary>
         private void rechargeButtonPackage_Click(object sender, RoutedEventArgs e)
         {
-            ResponseDTO response = new ResponseDTO();
+            ResponseDTO response;
             if (carrierPackageSelected.Equals("00") || carrierPackageSelected.Equals(""))
             {
                 MessageBox.Show("Debe seleccionar un operador", "Información", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -1252,12 +1248,11 @@ namespace QuaneVel
                 PanelLoading = true;
                 loadingPanel.txtMessage.Text = "Obteniendo Información";
                 loadingPanel.txtSubMessage.Text = "Cargando reporte ...";
-                ResponseDTO response = new ResponseDTO();
+                ResponseDTO response;
                 RequestReportsDTO requestReports = new RequestReportsDTO();
                 requestReports.terminalId = AESExchange.decryptData(Properties.Settings.Default.terminalId);
                 requestReports.productNumber = prodType;
                 ReportsResponseDTO responseReports = null;
-                response = null;
                 response = reportsClient.getLastTransactionsByType(requestReports);
                 if (response != null)
                 {
