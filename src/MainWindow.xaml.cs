@@ -34,11 +34,11 @@ namespace QuaneVel
         private DispatcherTimer timer = null;
         private RechargeResponseDTO responseRechargeDTO = null;
         private PackageResponseDTO responsePackageDTO = null;
-        private AssistanceResponseDTO assistanceResonseDTO = null;
+        private AssistanceResponseDTO assistanceResponseDTO = null;
         private RechargeClient rechargeClient = new RechargeClient();
         private CarriersClient carriersClient = new CarriersClient();
         private AssistanceClient assistanceClient = new AssistanceClient();
-        private PackageClient packageCategoriesClient = new PackageClient();
+        private PackageClient packageClient = new PackageClient();
         private CommonsClient commonsClient = new CommonsClient();
         private Boolean asist = false;
         private string assistanceProductNumber = "";
@@ -156,7 +156,7 @@ namespace QuaneVel
                                     MessageBox.Show("Recarga exitosa # " + responseRechargeDTO.transactionID, "Información", MessageBoxButton.OK, MessageBoxImage.Information);
                                     // "1" lists recent recharge transactions, matching the tipo
                                     // "1" used when loading recharge products.
-                                    getReportLasTransaction("1");
+                                    getReportLastTransaction("1");
                                     Console.WriteLine("Assist Evaluation :) " + asist.ToString());
                                     // The assistance sale is sent only after a recharge the server
                                     // marked as successful. A failure at this step does not undo
@@ -177,17 +177,17 @@ namespace QuaneVel
                                         {
                                             if (response.responseCode == 0)
                                             {
-                                                assistanceResonseDTO = (AssistanceResponseDTO)response.responseData;
+                                                assistanceResponseDTO = (AssistanceResponseDTO)response.responseData;
 
-                                                if (assistanceResonseDTO != null)
+                                                if (assistanceResponseDTO != null)
                                                 {
-                                                    if (assistanceResonseDTO.state)
+                                                    if (assistanceResponseDTO.state)
                                                     {
-                                                        MessageBox.Show("Asistencia exitosa # " + assistanceResonseDTO.transactionID, "Información", MessageBoxButton.OK, MessageBoxImage.Information);
+                                                        MessageBox.Show("Asistencia exitosa # " + assistanceResponseDTO.transactionID, "Información", MessageBoxButton.OK, MessageBoxImage.Information);
                                                     }
                                                     else
                                                     {
-                                                        MessageBox.Show(assistanceResonseDTO.message, "Información", MessageBoxButton.OK, MessageBoxImage.Warning);
+                                                        MessageBox.Show(assistanceResponseDTO.message, "Información", MessageBoxButton.OK, MessageBoxImage.Warning);
                                                     }
                                                 }
                                                 else
@@ -383,13 +383,13 @@ namespace QuaneVel
                 };
                 
                 ResponseDTO response;
-                GetPackageProductsRequestDTO requestAssistance = new GetPackageProductsRequestDTO();
-                requestAssistance.terminalId = AESExchange.decryptData(Properties.Settings.Default.terminalId);
-                requestAssistance.tipoProducto = "8";
-                requestAssistance.comercioId = AESExchange.decryptData(Properties.Settings.Default.comercioId);
-                requestAssistance.puntoDeVentaId = AESExchange.decryptData(Properties.Settings.Default.puntodeventaId);
+                GetPackageProductsRequestDTO requestPackageProducts = new GetPackageProductsRequestDTO();
+                requestPackageProducts.terminalId = AESExchange.decryptData(Properties.Settings.Default.terminalId);
+                requestPackageProducts.tipoProducto = "8";
+                requestPackageProducts.comercioId = AESExchange.decryptData(Properties.Settings.Default.comercioId);
+                requestPackageProducts.puntoDeVentaId = AESExchange.decryptData(Properties.Settings.Default.puntodeventaId);
                 GetPackageProductsResponseDTO responseRequest;
-                response = carriersClient.getPackageProducts(requestAssistance);
+                response = carriersClient.getPackageProducts(requestPackageProducts);
                 if (response != null)
                 {
                     if (response.responseCode == 0)
@@ -517,13 +517,13 @@ namespace QuaneVel
                 int i = 0;
                 int j = 0;
                 ResponseDTO response;
-                GetProductsRequestDTO requestAssistance = new GetProductsRequestDTO();
-                requestAssistance.terminalId = AESExchange.decryptData(Properties.Settings.Default.terminalId);
-                requestAssistance.tipo = "1";
-                requestAssistance.comercioId = AESExchange.decryptData(Properties.Settings.Default.comercioId);
-                requestAssistance.puntoDeVentaId = AESExchange.decryptData(Properties.Settings.Default.puntodeventaId);
+                GetProductsRequestDTO requestProducts = new GetProductsRequestDTO();
+                requestProducts.terminalId = AESExchange.decryptData(Properties.Settings.Default.terminalId);
+                requestProducts.tipo = "1";
+                requestProducts.comercioId = AESExchange.decryptData(Properties.Settings.Default.comercioId);
+                requestProducts.puntoDeVentaId = AESExchange.decryptData(Properties.Settings.Default.puntodeventaId);
                 GetProductsResponseDTO responseRequest;
-                response = carriersClient.getRechargeProducts(requestAssistance);
+                response = carriersClient.getRechargeProducts(requestProducts);
                 if (response != null)
                 {
                     if (response.responseCode == 0)
@@ -703,7 +703,7 @@ namespace QuaneVel
                 requestPackage.categoriaId = categoriePackageSelected;
                 requestPackage.comercioId = AESExchange.decryptData(Properties.Settings.Default.comercioId);
                 requestPackage.puntoDeVentaId = AESExchange.decryptData(Properties.Settings.Default.puntodeventaId);
-                response = packageCategoriesClient.getPackages(requestPackage);
+                response = packageClient.getPackages(requestPackage);
                 if (response != null)
                 {
                     if (response.responseCode == 0)
@@ -758,39 +758,39 @@ namespace QuaneVel
                 loadingPanel.txtMessage.Text = "Obteniendo Información";
                 loadingPanel.txtSubMessage.Text = "Cargando categorias ...";
                 ResponseDTO response;
-                GetPackageCategoriesRequestDTO requestPackage = new GetPackageCategoriesRequestDTO();
-                GetPackageCategoriesResponseDTO responsePackage;
-                requestPackage.terminalId = AESExchange.decryptData(Properties.Settings.Default.terminalId);
-                requestPackage.proveedorId = carrierPackageSelected;
-                requestPackage.comercioId = AESExchange.decryptData(Properties.Settings.Default.comercioId);
-                requestPackage.puntoDeVentaId = AESExchange.decryptData(Properties.Settings.Default.puntodeventaId); 
-                response = packageCategoriesClient.getPackageCategories(requestPackage);
+                GetPackageCategoriesRequestDTO requestCategories = new GetPackageCategoriesRequestDTO();
+                GetPackageCategoriesResponseDTO responseCategories;
+                requestCategories.terminalId = AESExchange.decryptData(Properties.Settings.Default.terminalId);
+                requestCategories.proveedorId = carrierPackageSelected;
+                requestCategories.comercioId = AESExchange.decryptData(Properties.Settings.Default.comercioId);
+                requestCategories.puntoDeVentaId = AESExchange.decryptData(Properties.Settings.Default.puntodeventaId); 
+                response = packageClient.getPackageCategories(requestCategories);
                 if (response != null)
                 {
                     if (response.responseCode == 0)
                     {
-                         responsePackage = (GetPackageCategoriesResponseDTO)response.responseData;
-                         Console.WriteLine("Categories on  Packages " + responsePackage.categorias);
+                         responseCategories = (GetPackageCategoriesResponseDTO)response.responseData;
+                         Console.WriteLine("Categories on  Packages " + responseCategories.categorias);
                         // A null list gets its own message, while an empty list shows the server's
                         // responseMessage instead.
-                        if (responsePackage.categorias != null)
+                        if (responseCategories.categorias != null)
                         {
-                            responsePackage.categorias = responsePackage.categorias.OrderBy(o => o.descripcion.Trim()).ToList();
-                            if (responsePackage.categorias != null && responsePackage.categorias.Count > 0)
+                            responseCategories.categorias = responseCategories.categorias.OrderBy(o => o.descripcion.Trim()).ToList();
+                            if (responseCategories.categorias != null && responseCategories.categorias.Count > 0)
                             {
-                                for (int line = 0; line < responsePackage.categorias.Count; line++)
+                                for (int line = 0; line < responseCategories.categorias.Count; line++)
                                 {
 
-                                    Button carrier = new Button();
-                                    carrier.Name = "C_" + responsePackage.categorias[line].id;
+                                    Button category = new Button();
+                                    category.Name = "C_" + responseCategories.categorias[line].id;
 
-                                    carrier.Style = (Style)this.FindResource("roundButtonTemplate");
-                                    carrier.Margin = new Thickness(3, 8, 0, 0);
-                                    carrier.Content = responsePackage.categorias[line].descripcion;
+                                    category.Style = (Style)this.FindResource("roundButtonTemplate");
+                                    category.Margin = new Thickness(3, 8, 0, 0);
+                                    category.Content = responseCategories.categorias[line].descripcion;
                                     try
                                     {
-                                        var urlPath = new Uri("media/product_" + responsePackage.categorias[line].id.Trim() + ".png", UriKind.Relative);
-                                        if (Assembly.GetExecutingAssembly().GetManifestResourceNames().Contains("QuaneVel.Resources.product_" + responsePackage.categorias[line].id.Trim() + ".png"))
+                                        var urlPath = new Uri("media/product_" + responseCategories.categorias[line].id.Trim() + ".png", UriKind.Relative);
+                                        if (Assembly.GetExecutingAssembly().GetManifestResourceNames().Contains("QuaneVel.Resources.product_" + responseCategories.categorias[line].id.Trim() + ".png"))
                                         {
                                             BitmapImage bitmap = new BitmapImage(urlPath);
                                             Console.WriteLine("URI " + bitmap);
@@ -799,37 +799,37 @@ namespace QuaneVel
                                             image.Stretch = Stretch.Fill;
                                             image.MaxWidth = 56;
                                             image.MaxHeight = 55;
-                                            carrier.Content = image;
+                                            category.Content = image;
 
                                         }
                                         else
                                         {
                                             Console.WriteLine("not image in list ");
-                                            Console.WriteLine("Setting label to button categories NI " + responsePackage.categorias[line].descripcion);
+                                            Console.WriteLine("Setting label to button categories NI " + responseCategories.categorias[line].descripcion);
                                             // Spaces become line breaks, so each word of the
                                             // category sits on its own line inside the button.
-                                            carrier.Content = new TextBlock() {Text = responsePackage.categorias[line].descripcion.Replace(" ","\r\n"), TextWrapping = TextWrapping.Wrap, HorizontalAlignment = HorizontalAlignment.Center };
+                                            category.Content = new TextBlock() {Text = responseCategories.categorias[line].descripcion.Replace(" ","\r\n"), TextWrapping = TextWrapping.Wrap, HorizontalAlignment = HorizontalAlignment.Center };
                                         }
                                     }
                                     catch (DirectoryNotFoundException ex)
                                     {
                                         Console.WriteLine("Exception in image " + ex);
-                                        Console.WriteLine("Setting label to button categories " + responsePackage.categorias[line].descripcion);
-                                        carrier.Content = new TextBlock() {Text = responsePackage.categorias[line].descripcion.Replace(" ", "\r\n"), TextWrapping = TextWrapping.Wrap, HorizontalAlignment = HorizontalAlignment.Center };
+                                        Console.WriteLine("Setting label to button categories " + responseCategories.categorias[line].descripcion);
+                                        category.Content = new TextBlock() {Text = responseCategories.categorias[line].descripcion.Replace(" ", "\r\n"), TextWrapping = TextWrapping.Wrap, HorizontalAlignment = HorizontalAlignment.Center };
                                     }catch(Exception ex)
                                     {
                                         Console.WriteLine("Exception in  " + ex);
-                                        Console.WriteLine("Setting label to button categories EX " + responsePackage.categorias[line].descripcion);
-                                        carrier.Content = new TextBlock() { Text = responsePackage.categorias[line].descripcion.Replace(" ", "\r\n"), TextWrapping = TextWrapping.Wrap, HorizontalAlignment = HorizontalAlignment.Center };
+                                        Console.WriteLine("Setting label to button categories EX " + responseCategories.categorias[line].descripcion);
+                                        category.Content = new TextBlock() { Text = responseCategories.categorias[line].descripcion.Replace(" ", "\r\n"), TextWrapping = TextWrapping.Wrap, HorizontalAlignment = HorizontalAlignment.Center };
                                     }
-                                    carrier.Uid = responsePackage.categorias[line].descripcion;
-                                    carrier.Click += new RoutedEventHandler(dynamicCategoriesPackageButton_Click);
-                                    Grid.SetRow(carrier, j);
-                                    Grid.SetColumn(carrier, i);
-                                    gridCategories.Children.Add(carrier);
-                                    carrier.FontSize = 11;
+                                    category.Uid = responseCategories.categorias[line].descripcion;
+                                    category.Click += new RoutedEventHandler(dynamicCategoriesPackageButton_Click);
+                                    Grid.SetRow(category, j);
+                                    Grid.SetColumn(category, i);
+                                    gridCategories.Children.Add(category);
+                                    category.FontSize = 11;
 
-                                    Console.WriteLine("Button " + responsePackage.categorias[line].descripcion + " Added");
+                                    Console.WriteLine("Button " + responseCategories.categorias[line].descripcion + " Added");
 
                                     // Same 5-by-3 placement as the provider buttons: a new row
                                     // after indexes 4 and 9.
@@ -954,27 +954,27 @@ namespace QuaneVel
                 requestAssistance.tipo = "9";
                 requestAssistance.comercioId = AESExchange.decryptData(Properties.Settings.Default.comercioId);
                 requestAssistance.puntoDeVentaId = AESExchange.decryptData(Properties.Settings.Default.puntodeventaId);
-                GetProductsResponseDTO responseBalance;
+                GetProductsResponseDTO responseAssistance;
                 response = carriersClient.getAssistanceProducts(requestAssistance);
                 if (response != null)
                 {
                     if (response.responseCode == 0)
                     {
-                        responseBalance = (GetProductsResponseDTO)response.responseData;
-                        Console.WriteLine("Products Assistance --> " + responseBalance.products);
-                        if (responseBalance.products != null && responseBalance.products.Count > 0)
+                        responseAssistance = (GetProductsResponseDTO)response.responseData;
+                        Console.WriteLine("Products Assistance --> " + responseAssistance.products);
+                        if (responseAssistance.products != null && responseAssistance.products.Count > 0)
                         {
-                            for (int i = 0; i < responseBalance.products.Count; i++)
+                            for (int i = 0; i < responseAssistance.products.Count; i++)
                             {
                                // Only product "034" is taken as the assistance product.
-                               if (responseBalance.products[i].productNumber.Equals("034"))
+                               if (responseAssistance.products[i].productNumber.Equals("034"))
                                {
-                                    assistanceProductNumber = responseBalance.products[i].productNumber;
+                                    assistanceProductNumber = responseAssistance.products[i].productNumber;
                                     // The assistance amount uses the same hundredths form, so a
                                     // valor of "3000" is sent as "300000". Number and amount are
                                     // kept for the assistance sale that follows a successful
                                     // recharge.
-                                    assistanceProductAmount = responseBalance.products[i].valor + "00";
+                                    assistanceProductAmount = responseAssistance.products[i].valor + "00";
                                     asistencia.IsEnabled = true;
                                     break;
                                 } else
@@ -1192,7 +1192,7 @@ namespace QuaneVel
                 packageRequest.productNumber = packageSelected.id.Trim();
                 packageRequest.comercioId = AESExchange.decryptData(Properties.Settings.Default.comercioId);
                 packageRequest.puntoDeVentaId = AESExchange.decryptData(Properties.Settings.Default.puntodeventaId);
-                response = packageCategoriesClient.makePackage(packageRequest);
+                response = packageClient.makePackage(packageRequest);
                 if (response != null)
                 {
                     if (response.responseCode == 0)
@@ -1211,7 +1211,7 @@ namespace QuaneVel
                                 
                                 // "8" lists recent package transactions, matching the tipoProducto
                                 // "8" used when loading packages.
-                                getReportLasTransaction("8");
+                                getReportLastTransaction("8");
                                 cleanFieldOnPackagesSection();
                             }
                             else
@@ -1241,7 +1241,7 @@ namespace QuaneVel
         /// <summary>
         /// Replaces the transactions grid with the latest transactions of the given product type.
         /// </summary>
-        public void getReportLasTransaction(String prodType)
+        public void getReportLastTransaction(String prodType)
         {
             try
             {
@@ -1265,12 +1265,12 @@ namespace QuaneVel
                         {
                             for (int i = 0; i < responseReports.reportes.Count; i++)
                             {
-                                DateTime dateTImeTrans = Convert.ToDateTime(responseReports.reportes[i].fecha);
+                                DateTime dateTimeTrans = Convert.ToDateTime(responseReports.reportes[i].fecha);
                                 // The date is rewritten as day-month-year without zero padding.
                                 // For example, day 5 of month 3 becomes "5-3-" followed by the
                                 // year. Convert.ToDateTime parses the server text using the
                                 // current culture.
-                                responseReports.reportes[i].fecha = dateTImeTrans.Day + "-" + dateTImeTrans.Month + "-" + dateTImeTrans.Year;
+                                responseReports.reportes[i].fecha = dateTimeTrans.Day + "-" + dateTimeTrans.Month + "-" + dateTimeTrans.Year;
                                 // Any estado other than "1" is shown as failed.
                                 if (responseReports.reportes[i].estado.Equals("1"))
                                 {
@@ -1316,11 +1316,11 @@ namespace QuaneVel
             if (tabItemRecargas != null && tabItemRecargas.IsSelected)
             {
                 cleanFieldOnPackagesSection();
-                getReportLasTransaction("1");
+                getReportLastTransaction("1");
             }else if(tabItemPackages != null && tabItemPackages.IsSelected)
             {
                 cleanFields();
-                getReportLasTransaction("8");
+                getReportLastTransaction("8");
             }
         }
     }

@@ -131,8 +131,8 @@ namespace QuaneVel.Controls
                                         // MainWindow is shown before the host window closes, so
                                         // one window stays open. Under WPF's default shutdown
                                         // mode, closing the last window ends the application.
-                                        MainWindow w = new MainWindow();
-                                        w.Show();
+                                        MainWindow mainWindow = new MainWindow();
+                                        mainWindow.Show();
                                         var window = Window.GetWindow(this);
                                         window.Close();
                                     }
