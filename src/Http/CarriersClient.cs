@@ -87,7 +87,7 @@ namespace QuaneVel.Http
                         if (bdata.type.Equals(bwsDataType.JSON_AES))
                         {
                             var carriersSerializer = new JavaScriptSerializer();
-                            var decryptedResponse = AESExchange.getDecrytedData(bwsResponseClient.data);
+                            var decryptedResponse = AESExchange.getDecryptedData(bwsResponseClient.data);
 
                             GetProductsResponseDTO responseCarriers = carriersSerializer.Deserialize<GetProductsResponseDTO>(decryptedResponse);
 
@@ -196,20 +196,20 @@ namespace QuaneVel.Http
                         if (bdata.type.Equals(bwsDataType.JSON_AES))
                         {
                             var packageCarriersSerializer = new JavaScriptSerializer();
-                            var decryptedResponse = AESExchange.getDecrytedData(bwsResponseClient.data);
+                            var decryptedResponse = AESExchange.getDecryptedData(bwsResponseClient.data);
 
-                            GetPackageProductsResponseDTO responsepackageCarriers = packageCarriersSerializer.Deserialize<GetPackageProductsResponseDTO>(decryptedResponse);
+                            GetPackageProductsResponseDTO responsePackageCarriers = packageCarriersSerializer.Deserialize<GetPackageProductsResponseDTO>(decryptedResponse);
 
-                            packageCarriers = responsepackageCarriers;
+                            packageCarriers = responsePackageCarriers;
                             responseGetCarriers.responseData = packageCarriers;
                             Console.WriteLine("Carriers ---> " + packageCarriers.state.ToString());
                         }
                         else
                         {
                             var packageCarriersSerializer = new JavaScriptSerializer();
-                            GetPackageProductsResponseDTO responsepackageCarriers = packageCarriersSerializer.Deserialize<GetPackageProductsResponseDTO>(bwsResponseClient.data);
+                            GetPackageProductsResponseDTO responsePackageCarriers = packageCarriersSerializer.Deserialize<GetPackageProductsResponseDTO>(bwsResponseClient.data);
 
-                            packageCarriers = responsepackageCarriers;
+                            packageCarriers = responsePackageCarriers;
                             responseGetCarriers.responseData = packageCarriers;
                             Console.WriteLine("Carriers ---> " + packageCarriers.state.ToString());
                         }
@@ -304,7 +304,7 @@ namespace QuaneVel.Http
                         if (bdata.type.Equals(bwsDataType.JSON_AES))
                         {
                             var carriersSerializer = new JavaScriptSerializer();
-                            var decryptedResponse = AESExchange.getDecrytedData(bwsResponseClient.data);
+                            var decryptedResponse = AESExchange.getDecryptedData(bwsResponseClient.data);
 
                             GetProductsResponseDTO responseCarriers = carriersSerializer.Deserialize<GetProductsResponseDTO>(decryptedResponse);
 
@@ -314,8 +314,8 @@ namespace QuaneVel.Http
                         }
                         else
                         {
-                            var packageCarriersSerializer = new JavaScriptSerializer();
-                            GetProductsResponseDTO responseCarriers = packageCarriersSerializer.Deserialize<GetProductsResponseDTO>(bwsResponseClient.data);
+                            var carriersSerializer = new JavaScriptSerializer();
+                            GetProductsResponseDTO responseCarriers = carriersSerializer.Deserialize<GetProductsResponseDTO>(bwsResponseClient.data);
 
                             carriers = responseCarriers;
                             responseGetCarriers.responseData = carriers;

@@ -141,7 +141,7 @@ namespace QuaneVel.Http
 
                         if(bdata.type==bwsDataType.JSON_AES)
                         {
-                            responseLoginProcess.responseData = AESExchange.getDecrytedData(bwsResponseClient.data);
+                            responseLoginProcess.responseData = AESExchange.getDecryptedData(bwsResponseClient.data);
                         }else
                         {
                             responseLoginProcess.responseData = bwsResponseClient.data;
@@ -236,7 +236,7 @@ namespace QuaneVel.Http
                         if (bdata.type.Equals(bwsDataType.JSON_AES))
                         {
                             var balanceSerializer = new JavaScriptSerializer();
-                            var decryptedResponse = AESExchange.getDecrytedData(bwsResponseClient.data);
+                            var decryptedResponse = AESExchange.getDecryptedData(bwsResponseClient.data);
 
                             ResponseGetBalanceDTO responseBalance = balanceSerializer.Deserialize<ResponseGetBalanceDTO>(decryptedResponse);
 
@@ -247,9 +247,9 @@ namespace QuaneVel.Http
                         else
                         {
                             var balanceSerializer = new JavaScriptSerializer();
-                            ResponseGetBalanceDTO responseCarriers = balanceSerializer.Deserialize<ResponseGetBalanceDTO>(bwsResponseClient.data);
+                            ResponseGetBalanceDTO responseBalance = balanceSerializer.Deserialize<ResponseGetBalanceDTO>(bwsResponseClient.data);
 
-                            balance = responseCarriers;
+                            balance = responseBalance;
                             responseGetBalanceProcess.responseData = balance;
                             Console.WriteLine("Balance ---> " + balance.state.ToString());
                         }

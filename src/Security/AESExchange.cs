@@ -29,7 +29,7 @@ namespace QuaneVel.Security
             return encrypt(text, llaveAES);
         }
 
-        public static string getDecrytedData(string text)
+        public static string getDecryptedData(string text)
         {
             return decrypt(text, llaveAES);
         }

@@ -137,7 +137,7 @@ namespace Broker
                 {
                     return null;
                 }
-                data = AESExchange.getDecrytedData(data);
+                data = AESExchange.getDecryptedData(data);
             }
             else if (type == "JSON_AES")
             {
